@@ -227,22 +227,27 @@ public class TranslationDataService
     /// <returns>The corresponding position in the original text.</returns>
     private static int FindOriginalIndex(string originalText, string normalizedText, int normalizedIndex)
     {
-        // Index 0 and negative indexes both map to the start of the original text.
-        if (normalizedIndex <= 0) return 0;
+        // Negative indexes map to the start of the original text.
+        if (normalizedIndex < 0) return 0;
         // An index at or past the normalised end maps to the original text's full length.
         if (normalizedIndex >= normalizedText.Length) return originalText.Length;
         
         var originalIndex = 0;
         var normalizedCount = 0;
         
-        // Counts letters and digits, as the normalising regex keeps only those. For example, with
-        // "a,b" and normalised "ab", index 1 returns 1.
+        // Counts letters and digits, as the normalising regex keeps only those, then skips the
+        // punctuation and spaces before the next one. For example, with "a,b" and normalised "ab",
+        // index 1 returns 2, the position of "b".
         while (originalIndex < originalText.Length && normalizedCount < normalizedIndex)
         {
             if (char.IsLetterOrDigit(originalText[originalIndex]))
             {
                 normalizedCount++;
             }
+            originalIndex++;
+        }
+        while (originalIndex < originalText.Length && !char.IsLetterOrDigit(originalText[originalIndex]))
+        {
             originalIndex++;
         }
         
