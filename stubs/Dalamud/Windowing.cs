@@ -39,9 +39,10 @@ namespace Dalamud.Interface.Windowing
     {
         private readonly List<Window> windows = new();
 
-        public WindowSystem(string? imNamespace = null) => Namespace = imNamespace;
-
-        public string? Namespace { get; }
+        /// <summary>The name only scopes ImGui IDs, which nothing here needs.</summary>
+        public WindowSystem(string? imNamespace = null)
+        {
+        }
 
         public void AddWindow(Window window) => windows.Add(window);
 
