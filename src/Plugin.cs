@@ -101,6 +101,7 @@ public sealed class Plugin : IDalamudPlugin
         WindowSystem.RemoveAllWindows();
         ConfigWindow.Dispose();
         TranslationWindow.Dispose();
+        HudIconTexture?.Dispose();
         CommandManager.RemoveHandler(CommandName);
         ChatGui.ChatMessage -= OnChatMessage;
         _httpClient?.Dispose();
@@ -237,7 +238,7 @@ public sealed class Plugin : IDalamudPlugin
             if (HudIconTexture != null)
             {
                 // Use the loaded icon texture
-                ImGui.PushStyleVar(ImGuiStyleVar.DisabledAlpha, new Vector2(8, 8));
+                ImGui.PushStyleVar(ImGuiStyleVar.FramePadding, new Vector2(8, 8));
                 
                 if (ImGui.ImageButton(HudIconTexture.Handle, new Vector2(32, 32)))
                 {

@@ -34,6 +34,7 @@ public class TranslationDataServiceTests
     [InlineData("ok ありがとう!", "ありがとう", 3, 8)]
     [InlineData("よろしくお願いしま、す", "よろしくお願いします", 0, 11)]
     [InlineData("「よろしくお願いします、ありがとう」", "よろしくお願いします", 1, 11)]
+    [InlineData("①散開", "散開", 1, 3)]
     public void LongestPartialMatchSpansThePhraseInTheMessage(string message, string japanese, int start, int end)
     {
         var (match, startIndex, endIndex) = service.FindLongestPartialMatch(message);

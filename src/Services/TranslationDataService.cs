@@ -235,18 +235,18 @@ public class TranslationDataService
         var originalIndex = 0;
         var normalizedCount = 0;
         
-        // Counts letters and digits, as the normalising regex keeps only those, then skips the
+        // Counts letters and numbers, as the normalising regex keeps only those, then skips the
         // punctuation and spaces before the next one. For example, with "a,b" and normalised "ab",
         // index 1 returns 2, the position of "b".
         while (originalIndex < originalText.Length && normalizedCount < normalizedIndex)
         {
-            if (char.IsLetterOrDigit(originalText[originalIndex]))
+            if (char.IsLetter(originalText[originalIndex]) || char.IsNumber(originalText[originalIndex]))
             {
                 normalizedCount++;
             }
             originalIndex++;
         }
-        while (originalIndex < originalText.Length && !char.IsLetterOrDigit(originalText[originalIndex]))
+        while (originalIndex < originalText.Length && !(char.IsLetter(originalText[originalIndex]) || char.IsNumber(originalText[originalIndex])))
         {
             originalIndex++;
         }
@@ -283,6 +283,7 @@ public class TranslationDataService
     {
         var translations = new List<TranslationPair>();
 
+        Exception? embeddedError = null;
         try
         {
             // Try loading from embedded resource first
@@ -338,9 +339,10 @@ public class TranslationDataService
                 throw new InvalidOperationException($"Embedded resource '{resourceName}' not found in assembly. Available resources: {string.Join(", ", assembly.GetManifestResourceNames())}");
             }
         }
-        catch (Exception)
+        catch (Exception ex)
         {
-            // Continue to file system fallback
+            // Kept as the inner exception of the failure below. Continue to file system fallback
+            embeddedError = ex;
         }
 
         // Fallback: Try loading from file system
@@ -388,11 +390,11 @@ public class TranslationDataService
             }
         }
 
-        // A failure is raised only when both sources give nothing. Earlier exceptions are
-        // swallowed, so this message is all the caller sees.
+        // A failure is raised only when both sources give nothing. The embedded resource's error,
+        // if any, is its inner exception.
         if (translations.Count == 0)
         {
-            throw new InvalidOperationException("Failed to load translation data from embedded resource or file system. The TranslationsRaw.txt file should be embedded as a resource in the plugin assembly.");
+            throw new InvalidOperationException("Failed to load translation data from embedded resource or file system. The TranslationsRaw.txt file should be embedded as a resource in the plugin assembly.", embeddedError);
         }
 
         return translations;

@@ -26,7 +26,7 @@ public enum ImGuiCond
 
 public enum ImGuiStyleVar
 {
-    DisabledAlpha,
+    FramePadding,
 }
 
 public enum ImGuiCol
