@@ -94,9 +94,9 @@ public class TranslationDataService
         // text. Every phrase is normalised again on each call.
         return _translations.FirstOrDefault(t => 
         {
-            // Normalize database text by removing all punctuation
-            var normalizedDb = NormalizeText(t.Japanese);
-            return normalizedDb.Equals(normalizedInput, StringComparison.OrdinalIgnoreCase);
+            // Normalize phrase text by removing all punctuation
+            var normalizedPhrase = NormalizeText(t.Japanese);
+            return normalizedPhrase.Equals(normalizedInput, StringComparison.OrdinalIgnoreCase);
         });
     }
 
@@ -114,9 +114,9 @@ public class TranslationDataService
         
         foreach (var translation in _translations)
         {
-            var normalizedDb = NormalizeText(translation.Japanese);
+            var normalizedPhrase = NormalizeText(translation.Japanese);
             // Each phrase is added at most once, however often it appears in the message.
-            if (normalizedMessage.Contains(normalizedDb, StringComparison.OrdinalIgnoreCase))
+            if (normalizedMessage.Contains(normalizedPhrase, StringComparison.OrdinalIgnoreCase))
             {
                 matches.Add(translation);
             }
@@ -141,9 +141,9 @@ public class TranslationDataService
         
         foreach (var translation in _translations)
         {
-            var normalizedDb = NormalizeText(translation.Japanese);
+            var normalizedPhrase = NormalizeText(translation.Japanese);
             // Only the first occurrence of each phrase in the normalised message is considered.
-            var index = normalizedMessage.IndexOf(normalizedDb, StringComparison.OrdinalIgnoreCase);
+            var index = normalizedMessage.IndexOf(normalizedPhrase, StringComparison.OrdinalIgnoreCase);
             
             if (index >= 0)
             {
@@ -154,7 +154,7 @@ public class TranslationDataService
                     // The start and end are converted back to positions in messageText. The end is
                     // exclusive, one past the phrase's last letter or digit.
                     startIndex = FindOriginalIndex(messageText, normalizedMessage, index);
-                    endIndex = FindOriginalIndex(messageText, normalizedMessage, index + normalizedDb.Length - 1) + 1;
+                    endIndex = FindOriginalIndex(messageText, normalizedMessage, index + normalizedPhrase.Length - 1) + 1;
                 }
             }
         }
