@@ -260,8 +260,7 @@ public sealed class Plugin : IDalamudPlugin
         {
             // While unlocked, the dragged position is copied into the settings every frame. It is
             // only kept in memory until some other action calls Save.
-            var currentPos = ImGui.GetWindowPos();
-            Configuration.HudButtonPosition = currentPos;
+            Configuration.HudButtonPosition = ImGui.GetWindowPos();
         }
 
         ImGui.End();

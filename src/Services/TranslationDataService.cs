@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Reflection;
 using System.Text.RegularExpressions;
@@ -180,10 +179,7 @@ public class TranslationDataService
             
             if (index >= 0)
             {
-                var startIndex = index;
-                var endIndex = index + phrase.Length;
-                
-                matches.Add((translation, startIndex, endIndex));
+                matches.Add((translation, index, index + phrase.Length));
             }
         }
         
