@@ -53,7 +53,7 @@ internal sealed class Session : IDisposable
     }
 }
 
-public class PluginJobTests
+public class PluginTests
 {
     private const string Party = "[Quick Phrases]  [Party] [Alice] ";
 
