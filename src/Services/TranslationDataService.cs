@@ -236,18 +236,20 @@ public class TranslationDataService
         // index 1 returns 2, the position of "b".
         while (originalIndex < originalText.Length && normalizedCount < normalizedIndex)
         {
-            if (char.IsLetter(originalText[originalIndex]) || char.IsNumber(originalText[originalIndex]))
+            if (IsKept(originalText[originalIndex]))
             {
                 normalizedCount++;
             }
             originalIndex++;
         }
-        while (originalIndex < originalText.Length && !(char.IsLetter(originalText[originalIndex]) || char.IsNumber(originalText[originalIndex])))
+        while (originalIndex < originalText.Length && !IsKept(originalText[originalIndex]))
         {
             originalIndex++;
         }
         
         return originalIndex;
+
+        static bool IsKept(char c) => char.IsLetter(c) || char.IsNumber(c);
     }
 
     /// <summary>
